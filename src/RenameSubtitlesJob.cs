@@ -21,7 +21,7 @@ namespace RenameSubtitles
         private List<Item> renameItems = new List<Item>();
         private List<string> copiedFiles = new List<string>();
       
-        Regex regex = new Regex(@"(\dx\d\d)|(S\d\dE\d\d)",
+        Regex regex = new Regex(@"([1-9]?\dx\d\d)|(S\d\dE\d\d)",
           RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline);
         private LogFile log;
         private StringTable ST = new StringTable();
@@ -224,8 +224,8 @@ namespace RenameSubtitles
         {
             // Extrae del nombre del fichero el capitulo (S01E01, S01E02, etc)
             string chapterId = null;
-            // Only the first code in the name counts. "\dx\d\d" has no anchor, so "12x10" matches
-            // as "2x10".
+            // Only the first code in the name counts. A season of one or two digits is read whole,
+            // so "12x10" matches as "12x10".
             Match m = regex.Match(aviFile);
             if (m.Success)
             {

@@ -135,6 +135,17 @@ namespace RenameSubtitles.Tests
         }
 
         [Fact]
+        public void ATwoDigitSeasonIsReadWhole()
+        {
+            foreach (string name in new[] { "Show 12x10 a.avi", "Show S12E10.srt", "Show S02E10.srt" }) File.WriteAllText(Path.Combine(dir, name), name);
+
+            Run(dir, "y\n", "en_US.UTF-8", dir);
+
+            Assert.Equal("Show S12E10.srt", File.ReadAllText(Path.Combine(dir, "Show 12x10 a.srt")));
+            Assert.True(File.Exists(Path.Combine(dir, "Show S02E10.srt")));
+        }
+
+        [Fact]
         public void ACallbackDecidesAloneWithoutTheConsole()
         {
             foreach (string name in new[] { "Show 1x01 a.avi", "Show 1x01.srt" }) File.WriteAllText(Path.Combine(dir, name), name);
