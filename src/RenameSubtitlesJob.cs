@@ -129,9 +129,9 @@ namespace RenameSubtitles
             {
                 Console.WriteLine(ST.Get(TEXTO.CONFIRM));
                 string key = Console.ReadLine();
-                // Any reply other than "y" (case-insensitive) cancels. Console.ReadLine returns
-                // null when input has ended.
-                if (key.Equals("y", StringComparison.CurrentCultureIgnoreCase)) return true;
+                // Any reply other than "y" (case-insensitive) cancels, and so does the null that
+                // Console.ReadLine returns when input has ended.
+                if ("y".Equals(key, StringComparison.CurrentCultureIgnoreCase)) return true;
                 else return false;
             }
             else

@@ -146,6 +146,22 @@ namespace RenameSubtitles.Tests
         }
 
         [Fact]
+        public void EndedInputCancelsEachFolderAndTheRunGoesOn()
+        {
+            string sub = Directory.CreateDirectory(Path.Combine(dir, "sub")).FullName;
+            foreach (string name in new[] { "Show 1x01 a.avi", "Show 1x01.srt" }) File.WriteAllText(Path.Combine(dir, name), name);
+            foreach (string name in new[] { "Show 1x02 b.avi", "Show 1x02.srt" }) File.WriteAllText(Path.Combine(sub, name), name);
+            string[] before = Directory.GetFiles(dir, "*", SearchOption.AllDirectories);
+
+            string output = Run(dir, "", "en_US.UTF-8", "-r", dir);
+
+            Assert.DoesNotContain("Exception", output);
+            Assert.Contains("Processing " + dir, output);
+            Assert.Contains("Processing " + sub, output);
+            Assert.Equal(before, Directory.GetFiles(dir, "*", SearchOption.AllDirectories));
+        }
+
+        [Fact]
         public void ACallbackDecidesAloneWithoutTheConsole()
         {
             foreach (string name in new[] { "Show 1x01 a.avi", "Show 1x01.srt" }) File.WriteAllText(Path.Combine(dir, name), name);
