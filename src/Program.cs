@@ -54,8 +54,7 @@ namespace RenameSubtitles
                 pathToSearch = ".";
             }
 
-            // moveFiles is passed as true, but the job never reads it. Confirmed subtitles are
-            // still copied and then deleted.
+            // moveFiles is true, so confirmed subtitles are copied and then deleted.
             RenameSubtitlesJob rs = new RenameSubtitlesJob(pathToSearch, true, recursiveSearch);
             rs.Start();
 

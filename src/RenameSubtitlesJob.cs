@@ -21,7 +21,7 @@ namespace RenameSubtitles
         private List<Item> renameItems = new List<Item>();
         private List<string> copiedFiles = new List<string>();
       
-        Regex regex = new Regex(@"([1-9]?\dx\d\d)|(S\d\dE\d\d)",
+        Regex regex = new Regex(@"([1-9]?\dx\d\d(?!\d))|(S\d\dE\d\d(?!\d))",
           RegexOptions.IgnoreCase | RegexOptions.Compiled | RegexOptions.Singleline);
         private LogFile log;
         private StringTable ST = new StringTable();
@@ -95,9 +95,9 @@ namespace RenameSubtitles
             if (AskUserConfirmation())
             {
                 DoRenameItems();
-                // Deletion runs only after every copy has been tried, and it walks only the list
-                // of files copied without error.
-                DeleteSourceSubtitles();
+                // Deletion runs only after every copy has been tried, only when files are moved,
+                // and it walks only the list of files copied without error.
+                if (moveFiles) DeleteSourceSubtitles();
             }
             if (recursive)
             {
@@ -224,8 +224,8 @@ namespace RenameSubtitles
         {
             // Extrae del nombre del fichero el capitulo (S01E01, S01E02, etc)
             string chapterId = null;
-            // Only the first code in the name counts. A season of one or two digits is read whole,
-            // so "12x10" matches as "12x10".
+            // Only the first code in the name counts. A season of one or two digits and the episode
+            // are read whole, so "12x10" matches as "12x10" and "1x100" does not match as "1x10".
             Match m = regex.Match(aviFile);
             if (m.Success)
             {
@@ -236,10 +236,10 @@ namespace RenameSubtitles
             // Intenta hacer la concordaica con los dos formatos: 1x03, s01e03
             string cId = chapterId.ToLower();
             // First pass looks for the code exactly as it appears in the video name, ignoring
-            // case. The first subtitle whose full path contains it wins, so two subtitles for one
-            // episode are not told apart.
+            // case. The first subtitle whose full path contains it, with no other digit around it
+            // but a leading zero, wins, so two subtitles for one episode are not told apart.
             foreach (string sub in subFiles)
-                if (sub.ToLower().Contains(cId))
+                if (Regex.IsMatch(sub, @"(?<!\d)0?" + Regex.Escape(cId) + @"(?!\d)", RegexOptions.IgnoreCase))
                 {
                     return sub;
                 }
@@ -247,7 +247,7 @@ namespace RenameSubtitles
             // with a subtitle tagged "S01E03", and the reverse.
             cId = ConvertChapterId(chapterId).ToLower();
             foreach (string sub in subFiles)
-                if (sub.ToLower().Contains(cId))
+                if (Regex.IsMatch(sub, @"(?<!\d)0?" + Regex.Escape(cId) + @"(?!\d)", RegexOptions.IgnoreCase))
                 {
                     return sub;
                 }

@@ -134,14 +134,18 @@ namespace RenameSubtitles.Tests
         }
 
         [Fact]
-        public void ATwoDigitSeasonIsReadWhole()
+        public void ATwoDigitSeasonIsReadWholeInVideoAndSubtitle()
         {
-            foreach (string name in new[] { "Show 12x10 a.avi", "Show S12E10.srt", "Show S02E10.srt" }) File.WriteAllText(Path.Combine(dir, name), name);
+            foreach (string name in new[] { "Show 12x10 a.avi", "Show S12E10.srt", "Show S02E10.srt",
+                                            "Show 2x11 b.avi", "Show 12x11.srt", "Show S02E11.srt" })
+                File.WriteAllText(Path.Combine(dir, name), name);
 
             Run(dir, "y\n", "en_US.UTF-8", dir);
 
             Assert.Equal("Show S12E10.srt", File.ReadAllText(Path.Combine(dir, "Show 12x10 a.srt")));
             Assert.True(File.Exists(Path.Combine(dir, "Show S02E10.srt")));
+            Assert.Equal("Show S02E11.srt", File.ReadAllText(Path.Combine(dir, "Show 2x11 b.srt")));
+            Assert.True(File.Exists(Path.Combine(dir, "Show 12x11.srt")));
         }
 
         [Fact]
