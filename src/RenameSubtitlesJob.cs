@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text.RegularExpressions;
 using System.IO;
-using System.Security.AccessControl;
 
 namespace RenameSubtitles
 {
